@@ -31,6 +31,7 @@ namespace DepartmentToSkype
         string pwd = "";
         string domain = "";
         string dept = "";
+        string failure = null;
 
         /// <summary>  Event handler for search button click event
         /// </summary>        
@@ -117,7 +118,7 @@ namespace DepartmentToSkype
             
         }
 
-        private void addToGroup(Group g, Contact c)
+        private void addToGroup(Group g, Contact c, bool retry = true)
         {
             try
             {
@@ -126,8 +127,9 @@ namespace DepartmentToSkype
             }
             catch
             {
-                //  If it fails, try it again
-                addToGroup(g, c);
+                //  If it fails, try it again once; a contact that still can't be added is skipped
+                if (retry)
+                    addToGroup(g, c, false);
             }
         }
 
@@ -171,6 +173,7 @@ namespace DepartmentToSkype
             // The department is trimmed so that it matches the directory value in the exact-match
             // filter.
             this.dept = this.adDepts.SelectedItem == null ? "" : this.adDepts.SelectedItem.ToString().Trim();
+            this.failure = null;
 
             //  Check for the client group.  This means we mean to add the department
             //  to a different group name
@@ -220,7 +223,7 @@ namespace DepartmentToSkype
                         catch { }
                     }
 
-                    this.Dispatcher.BeginInvoke(new Action(()=> { this.statusText.Text = "Finsihed."; this.cProg.Value = 10; }));
+                    this.Dispatcher.BeginInvoke(new Action(()=> { this.statusText.Text = this.failure ?? "Finsihed."; this.cProg.Value = 10; }));
 
                 });
            
@@ -229,6 +232,10 @@ namespace DepartmentToSkype
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            //  The window closed before the credentials were loaded (no client), so the stored ones are kept
+            if (this.lc == null)
+                return;
+
             //  Save the credendtials to the text file
             try
             {
@@ -289,9 +296,9 @@ namespace DepartmentToSkype
             //Try and convert the domain.com to a dc string
             if (domain.Contains("."))
             {
-                // Only the first two dot-separated labels are used, e.g. "corp.example" gives
-                // "DC=corp,DC=example", and "a.b.c" also gives "DC=a,DC=b".
-                path = "DC=" + domain.Split('.')[0] + ",DC=" + domain.Split('.')[1].Replace(".", "");
+                // Each dot-separated label becomes a DC part, e.g. "corp.example.com" gives
+                // "DC=corp,DC=example,DC=com".
+                path = "DC=" + domain.Replace(".", ",DC=");
             }
             else
             {
@@ -387,8 +394,14 @@ namespace DepartmentToSkype
                 }
 
                 this.adDepts.ItemsSource = finaldepts;
+                deptres.Dispose();
+                deptSearch.SearchRoot.Dispose();
             }
-            catch { }
+            catch (Exception ex)
+            {
+                //  A wrong password or an unreachable directory is shown instead of an unchanged list
+                MessageBox.Show(ex.Message);
+            }
         }
 
 
@@ -413,11 +426,16 @@ namespace DepartmentToSkype
                 {
                     try
                     {
-                        //  The the SIP URI
-                        string suri = res.Properties["msRTCSIP-PrimaryUserAddress"][0].ToString();
+                        Contact c = null;
+                        try
+                        {
+                            //  The the SIP URI
+                            string suri = res.Properties["msRTCSIP-PrimaryUserAddress"][0].ToString();
 
-                        //  Try the find the contact intially.  Will probably fail
-                        Contact c = lc.ContactManager.GetContactByUri(suri);
+                            //  Try the find the contact intially.  Will probably fail
+                            c = lc.ContactManager.GetContactByUri(suri);
+                        }
+                        catch { }
 
                         try
                         {
@@ -441,6 +459,9 @@ namespace DepartmentToSkype
                         }
                         catch { }
 
+                        //  A user found by none of the three is skipped
+                        if (c == null)
+                            continue;
 
                         //  Set the status
                         this.Dispatcher.BeginInvoke(new Action(()=> { this.statusText.Text = "Adding " + c.Uri + " to " + g.Name; }));
@@ -454,8 +475,14 @@ namespace DepartmentToSkype
 
 
 
+                results.Dispose();
+                directorySearcher.SearchRoot.Dispose();
             }
-            catch { }
+            catch (Exception ex)
+            {
+                //  A wrong password or an unreachable directory is shown instead of a finished status
+                this.failure = ex.Message;
+            }
         }
 
         private void adDepts_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -94,22 +94,19 @@ namespace DepartmentToSkype
                 // the list unset.
                 foreach (Group g in this.lc.ContactManager.Groups)
                 {
+                    try
                     {
-                        try
+                        //  Only show these groups
+                        if (g.Type == (GroupType)1 | g.Type == (GroupType)3 |
+                            g.Type == (GroupType)5 | g.Type == (GroupType)4)
                         {
-                            //  Only show these groups
-                            if (g.Type == (GroupType)1 | g.Type == (GroupType)3 |
-                                g.Type == (GroupType)5 | g.Type == (GroupType)4)
-                            {
-                                // Only the group types listed above are shown, and each name
-                                // appears once even if several groups share it.
-                                if (gnames.Contains(g.Name) == false)
-                                    gnames.Add(g.Name);
-                            }
+                            // Only the group types listed above are shown, and each name
+                            // appears once even if several groups share it.
+                            if (gnames.Contains(g.Name) == false)
+                                gnames.Add(g.Name);
                         }
-                        catch { }
-
                     }
+                    catch { }
                 }
 
                 s4bGroups.ItemsSource = gnames;

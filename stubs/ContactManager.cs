@@ -18,7 +18,7 @@ namespace Microsoft.Lync.Model
 
         public IAsyncResult BeginAddGroup(string name, AsyncCallback callback, object state)
         {
-            return Run(() => { lock (groups) { groups.Add(new Group.Group(name, (GroupType)1)); } }, callback, state);
+            return Run(() => { lock (groups) { groups.Add(new Group.Group(name, GroupType.UserGroup)); } }, callback, state);
         }
 
         public void EndAddGroup(IAsyncResult result)
